@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using Bentley.Interop.MicroStationDGN;
 using Bentley.MstnPlatformNET.InteropServices;
-using orbitgt.mapping3d.sdk.viewer;
-using com.orbitgis.tool.message;
+using renvalio.mapping3d.sdk.viewer;
+using com.nordenia.tool.message;
 
 namespace plugin_3dm_microstation
 {

@@ -2,8 +2,8 @@ namespace plugin_3dm_microstation
 {
     using Bentley.Interop.MicroStationDGN;
     using Bentley.MstnPlatformNET;
-    using com.orbitgis.tool.message;
-    using orbitgt.mapping3d.sdk.viewer;
+    using com.nordenia.tool.message;
+    using renvalio.mapping3d.sdk.viewer;
     using plugin_3dm_microstation.CUI;
     using System;
     using Bentley.MstnPlatformNET.InteropServices;
@@ -269,7 +269,7 @@ namespace plugin_3dm_microstation
             }
         }
 
-        private static orbitgt.mapping3d.sdk.viewer.Color getColor(Bentley.Interop.MicroStationDGN.Level elemLevel, int elemColor, int alfa)
+        private static renvalio.mapping3d.sdk.viewer.Color getColor(Bentley.Interop.MicroStationDGN.Level elemLevel, int elemColor, int alfa)
         {
             int rgb = 0;
             // A colour index of -1 means the element takes the colour from its level, so the
@@ -286,7 +286,7 @@ namespace plugin_3dm_microstation
             // The host RGB value has no alpha byte, so only R, G and B are read. The alpha always
             // comes from the argument.
             System.Drawing.Color col = System.Drawing.Color.FromArgb(rgb);
-            return orbitgt.mapping3d.sdk.viewer.Color.fromRGBA(col.R, col.G, col.B, alfa);
+            return renvalio.mapping3d.sdk.viewer.Color.fromRGBA(col.R, col.G, col.B, alfa);
         }
 
         
