@@ -47,24 +47,12 @@ namespace Bentley.Interop.MicroStationDGN
 			return new Point3d { X = x, Y = y, Z = z };
 		}
 
-		private static T fromTemplate<T>(T element, Element template) where T : Element
-		{
-			if (template != null)
-			{
-				element.Level = template.Level;
-				element.Color = template.Color;
-				element.LineWeight = template.LineWeight;
-				element.Transparency = template.Transparency;
-			}
-			return element;
-		}
-
-		// Two vertices make a line, more a line string
+		// The add-in passes no template element. Two vertices make a line, more a line string
 		public LineElement CreateLineElement1(Element template, ref Point3d[] vertices)
 		{
 			LineElement line = new LineElement(vertices.Length == 2 ? MsdElementType.msdElementTypeLine : MsdElementType.msdElementTypeLineString);
 			line.vertices = (Point3d[])vertices.Clone();
-			return fromTemplate(line, template);
+			return line;
 		}
 
 		// The shape is closed with its first vertex where it isn't closed yet
@@ -77,7 +65,7 @@ namespace Bentley.Interop.MicroStationDGN
 			}
 			ShapeElement shape = new ShapeElement { FillMode = fillMode };
 			shape.vertices = points.ToArray();
-			return fromTemplate(shape, template);
+			return shape;
 		}
 
 		// A full sweep makes an ellipse, a shorter one an arc
@@ -86,7 +74,7 @@ namespace Bentley.Interop.MicroStationDGN
 			bool full = Math.Abs(ellipse.Sweep) >= 2.0 * Math.PI - 1e-9;
 			Element element = new Element(full ? MsdElementType.msdElementTypeEllipse : MsdElementType.msdElementTypeArc) { FillMode = fillMode };
 			element.ellipse = ellipse;
-			return fromTemplate(element, template);
+			return element;
 		}
 
 		public CellElement CreateCellElement1(string name, ref Element[] elements, ref Point3d origin, bool isPointCell)

@@ -64,11 +64,9 @@ namespace Bentley.DgnPlatformNET
 
 	public class DgnModelRef
 	{
-		internal IntPtr pointer;
-
 		public static DgnModelRef GetModelRef(IntPtr modelRefP)
 		{
-			return new DgnModelRef { pointer = modelRefP };
+			return new DgnModelRef();
 		}
 	}
 }
