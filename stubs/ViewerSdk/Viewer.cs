@@ -230,13 +230,13 @@ namespace renvalio.mapping3d.sdk.viewer
 				CoordinatePart part = new CoordinatePart { crs = crs };
 				double length = 0.0;
 				double area = 0.0;
+				// Local metres, east and north of the first point
+				double scaleX = METRES_PER_DEGREE * Math.Cos(points[0].y * Math.PI / 180.0);
 				for (int i = 0; i < points.Length; i++)
 				{
 					part.points.add(points[i]);
 					Coordinate p = points[i];
 					Coordinate q = points[(i + 1) % points.Length];
-					// Local metres, east and north of the first point
-					double scaleX = METRES_PER_DEGREE * Math.Cos(points[0].y * Math.PI / 180.0);
 					double px = (p.x - points[0].x) * scaleX, py = (p.y - points[0].y) * METRES_PER_DEGREE;
 					double qx = (q.x - points[0].x) * scaleX, qy = (q.y - points[0].y) * METRES_PER_DEGREE;
 					if (closed || i < points.Length - 1)
