@@ -146,9 +146,14 @@ namespace plugin_3dm_microstation
             // Create the features
             foreach (List<Point3d> points in geom)
             {
+                // A closed line ends back at its first vertex
+                if (closed)
+                {
+                    points.Add(points[0]);
+                }
                 Point3d[] vertices = points.ToArray();
                 // One line element is added per path part, so a multi-part path becomes several
-                // separate lines. The closed argument does not change the result.
+                // separate lines.
                 LineElement elem4 = (LineElement)Utilities.ComApp.CreateLineElement1(null, ref vertices);
 
                 elem4.LineWeight = 3;

@@ -223,22 +223,21 @@ namespace plugin_3dm_microstation
 		{
 		  return null;
 		}
-		// The length is taken before the file is read. One char is built from each byte, so the
-		// text round-trips only when every character fits in a single byte.
+		// The length is taken before the file is read. The bytes are UTF-8, as written below.
 		long fileSize = (new System.IO.FileInfo(appStateFile)).Length;
 		if (fileSize == 0)
 		{
 		  return null;
 		}
 
-		string appStateString = "";
-		// Builds the string by repeated concatenation, one byte at a time.
+		byte[] appStateBytes = new byte[fileSize];
 		System.IO.FileStream appStateStream = new System.IO.FileStream(appStateFile, System.IO.FileMode.Open);
 		for (int i = 0; i < fileSize; i++)
 		{
-		  appStateString += (char)appStateStream.ReadByte();
+		  appStateBytes[i] = (byte)appStateStream.ReadByte();
 		}
 		appStateStream.Close();
+		string appStateString = System.Text.Encoding.UTF8.GetString(appStateBytes);
 
 		if (appStateString != null)
 		{
@@ -264,12 +263,13 @@ namespace plugin_3dm_microstation
 		string appStateFile = System.IO.Path.Combine(folder, "microstation_3dmc_app_state.ini");
 
 		Message.WriteLine("PluginMicroStation: Writing app state (size " + appState.Length + ") to '" + appStateFile + "'");
-		// FileMode.Create truncates any existing file. Each char is cut to its low byte, which
-		// matches the byte-per-char read above.
+		// FileMode.Create truncates any existing file. The state is written as UTF-8, which the
+		// read above decodes.
+		byte[] appStateBytes = System.Text.Encoding.UTF8.GetBytes(appState);
 		System.IO.FileStream appFileStream = new System.IO.FileStream(appStateFile, System.IO.FileMode.Create);
-		for (int i = 0; i < appState.Length; i++)
+		for (int i = 0; i < appStateBytes.Length; i++)
 		{
-		  appFileStream.WriteByte((byte) appState[i]);
+		  appFileStream.WriteByte(appStateBytes[i]);
 		}
 		appFileStream.Close();
 	  }

@@ -58,8 +58,8 @@ namespace plugin_3dm_microstation
 		}
 
 		isUpdating = true;
-		update();
 		lastRequestTime = System.DateTime.Now.Ticks;
+		update();
 		isUpdating = false;
 
 		Message.WriteLine("UpdateFieldOfView : checkForUpdates");
@@ -83,6 +83,7 @@ namespace plugin_3dm_microstation
 		catch (System.Exception e)
 		{
 		  Message.WriteLine("Error while updating field-of-views: " + e);
+		  updatedViews();
 		}
 
 	  }

@@ -57,8 +57,8 @@ namespace plugin_3dm_microstation
 		}
 
 		isUpdating = true;
-		update();
 		lastRequestTime = System.DateTime.Now.Ticks;
+		update();
 		isUpdating = false;
 
 		Message.WriteLine("UpdateFootprint: checkForUpdates");
@@ -136,6 +136,7 @@ namespace plugin_3dm_microstation
 		catch (System.Exception e)
 		{
 		  Message.WriteLine("UpdateFootprint: Error while updating footprints: " + e);
+		  updatedMapCanvas();
 		}
 
 	  }

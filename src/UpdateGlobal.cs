@@ -53,8 +53,8 @@ namespace plugin_3dm_microstation
 		}
 
 		isUpdating = true;
-		update();
 		lastRequestTime = System.DateTime.Now.Ticks;
+		update();
 		isUpdating = false;
 
 		Message.WriteLine("UpdateGlobal: checkForUpdates");
@@ -79,6 +79,7 @@ namespace plugin_3dm_microstation
 		catch (System.Exception e)
 		{
 		  Message.WriteLine("UpdateGlobal: Error while updating globals: " + e);
+		  updatedGlobals();
 		}
 
 	  }

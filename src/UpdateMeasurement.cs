@@ -62,8 +62,8 @@ namespace plugin_3dm_microstation
 		}
 
 		isUpdating = true;
-		update();
 		lastRequestTime = System.DateTime.Now.Ticks;
+		update();
 		isUpdating = false;
 
 		Message.WriteLine("UpdateMeasurement: checkForUpdates");
@@ -97,6 +97,7 @@ namespace plugin_3dm_microstation
 		catch (System.Exception e)
 		{
 		  Message.WriteLine("UpdateMeasurement: Error while updating measurement: " + e);
+		  updatedMeasurement();
 		}
 
 	  }

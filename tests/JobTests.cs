@@ -138,6 +138,21 @@ namespace tests
 			view.Origin = new Point3d { X = 10.01, Y = 49.995 };
 			view.Redraw();
 			WaitFor(() => OnLevel(FOOTPRINTS).Length == 11 && OnLevel(FOOTPRINTS).All(e => Inside(e, view)));
+
+			// The view moves back, and east again while the viewer is still answering: the later view wins
+			string fifo = Path.Combine(host.AppData, "footprints.fifo"), footprints = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(Viewer3DM).Assembly.Location), "footprints.txt"));
+			System.Diagnostics.Process.Start("mkfifo", fifo).WaitForExit();
+			Func<int> asked = () => host.LogText().Split(new[] { "Requesting streaming footprints" }, StringSplitOptions.None).Length;
+			int before = asked();
+			Environment.SetEnvironmentVariable("VIEWER_FOOTPRINTS", fifo);
+			view.Origin = new Point3d { X = 9.99, Y = 49.995 };
+			view.Redraw();
+			WaitFor(() => asked() > before);
+			view.Origin = new Point3d { X = 10.01, Y = 49.995 };
+			view.Redraw();
+			Environment.SetEnvironmentVariable("VIEWER_FOOTPRINTS", null);
+			File.WriteAllText(fifo, footprints);
+			WaitFor(() => OnLevel(FOOTPRINTS).Length == 11 && OnLevel(FOOTPRINTS).All(e => Inside(e, view)));
 		}
 
 		[Fact]
