@@ -26,23 +26,23 @@ namespace plugin_3dm_microstation
         /// Converts a drawing point in master units to viewer longitude/latitude/elevation. The
         /// point is flagged as 3D only when its drawing Z is not exactly zero.
         /// </summary>
-        internal static Coordinate TransformPointToViewer2(Point3d src)
+        internal static Coordinate TransformPointToViewer(Point3d src)
         {
-            GeoPoint3D mem4 = MapObjects.HOST_CRS.LatLongFromMasterUnits(ref src);
-            return new Coordinate(MapObjects.VIEWER_CRS_CODE.ToString(), (double)mem4.Longitude, (double)mem4.Latitude, (double)mem4.Elevation, src.Z != 0.0);
+            GeoPoint3D geoPoint = MapObjects.HOST_CRS.LatLongFromMasterUnits(ref src);
+            return new Coordinate(MapObjects.VIEWER_CRS_CODE.ToString(), (double)geoPoint.Longitude, (double)geoPoint.Latitude, (double)geoPoint.Elevation, src.Z != 0.0);
         }
 
         /// <summary>
-        /// Inverse of TransformPointToViewer2: x is taken as longitude, y as latitude and z as
+        /// Inverse of TransformPointToViewer: x is taken as longitude, y as latitude and z as
         /// elevation, and the result comes back in drawing master units.
         /// </summary>
-        internal static Point3d TransformPointToHost2(Coordinate src)
+        internal static Point3d TransformPointToHost(Coordinate src)
         {
-            GeoPoint3D mem4 = new GeoPoint3D();
-            mem4.Longitude = (double)src.x;
-            mem4.Latitude = (double)src.y;
-            mem4.Elevation = (double)src.z;
-            return MapObjects.HOST_CRS.MasterUnitsFromLatLong(ref mem4);
+            GeoPoint3D geoPoint = new GeoPoint3D();
+            geoPoint.Longitude = (double)src.x;
+            geoPoint.Latitude = (double)src.y;
+            geoPoint.Elevation = (double)src.z;
+            return MapObjects.HOST_CRS.MasterUnitsFromLatLong(ref geoPoint);
         }
 
         internal static double GetDocumentScale()
@@ -62,8 +62,8 @@ namespace plugin_3dm_microstation
                         p3dOriginMax.X += view.Extents.X;
                         p3dOriginMax.Y += view.Extents.Y;
                         
-                        Coordinate p1 = TransformPointToViewer2(p3dOriginMax);
-                        Coordinate p2 = TransformPointToViewer2(view.Origin);
+                        Coordinate p1 = TransformPointToViewer(p3dOriginMax);
+                        Coordinate p2 = TransformPointToViewer(view.Origin);
                         
                         Coordinate diffP = new Coordinate(p2.crs, p1.x-p2.x, p1.y-p2.y, 0, false);
                         // Converts the longitude span in degrees to metres: 111319 m per degree at
@@ -118,19 +118,19 @@ namespace plugin_3dm_microstation
             
             // Create an ellipse with the width of 8 pixels
 
-			Ellipse3d elem4 = new Ellipse3d();
-            elem4.Center = Utilities.ComApp.Point3dFromXYZ(geom[0].X, geom[0].Y, geom[0].Z);
-            elem4.Start = 0.0;
-            elem4.Sweep = Math.PI*2.0;
+			Ellipse3d ellipse = new Ellipse3d();
+            ellipse.Center = Utilities.ComApp.Point3dFromXYZ(geom[0].X, geom[0].Y, geom[0].Z);
+            ellipse.Start = 0.0;
+            ellipse.Sweep = Math.PI*2.0;
             // A radius of four pixels gives a filled circle about 8 pixels wide at the current
             // zoom, whatever the drawing scale.
-            elem4.Vector0 = Utilities.ComApp.Point3dFromXYZ(pixelSize*4, 0.0, 0.0);
-            elem4.Vector90 = Utilities.ComApp.Point3dFromXYZ(0.0, pixelSize*4, 0.0);
+            ellipse.Vector0 = Utilities.ComApp.Point3dFromXYZ(pixelSize*4, 0.0, 0.0);
+            ellipse.Vector90 = Utilities.ComApp.Point3dFromXYZ(0.0, pixelSize*4, 0.0);
             Bentley.Interop.MicroStationDGN.Application app2 = Utilities.ComApp;
             {
-                Ellipse3d elem = elem4;
-                Bentley.Interop.MicroStationDGN.Element elemR4 = app2.CreateEllipticalElement1(null, ref elem, Bentley.Interop.MicroStationDGN.MsdFillMode.msdFillModeFilled);
-                PluginMicrostation.INSTANCE.getDocument().AddElement(elemR4);
+                Ellipse3d elem = ellipse;
+                Bentley.Interop.MicroStationDGN.Element circle = app2.CreateEllipticalElement1(null, ref elem, Bentley.Interop.MicroStationDGN.MsdFillMode.msdFillModeFilled);
+                PluginMicrostation.INSTANCE.getDocument().AddElement(circle);
             }
         }
 
@@ -154,10 +154,10 @@ namespace plugin_3dm_microstation
                 Point3d[] vertices = points.ToArray();
                 // One line element is added per path part, so a multi-part path becomes several
                 // separate lines.
-                LineElement elem4 = (LineElement)Utilities.ComApp.CreateLineElement1(null, ref vertices);
+                LineElement line = (LineElement)Utilities.ComApp.CreateLineElement1(null, ref vertices);
 
-                elem4.LineWeight = 3;
-                PluginMicrostation.INSTANCE.getDocument().AddElement(elem4);
+                line.LineWeight = 3;
+                PluginMicrostation.INSTANCE.getDocument().AddElement(line);
             }
         }
 
@@ -177,9 +177,9 @@ namespace plugin_3dm_microstation
                 // Each part becomes its own filled shape. Unlike GetMapObjectGeometry for areas,
                 // the closing vertex is not added here, because the path is passed as a spatial
                 // line.
-                ShapeElement elem4 = (ShapeElement)Utilities.ComApp.CreateShapeElement1(null, ref vertices, Bentley.Interop.MicroStationDGN.MsdFillMode.msdFillModeFilled);
+                ShapeElement shape = (ShapeElement)Utilities.ComApp.CreateShapeElement1(null, ref vertices, Bentley.Interop.MicroStationDGN.MsdFillMode.msdFillModeFilled);
                 
-                PluginMicrostation.INSTANCE.getDocument().AddElement(elem4);
+                PluginMicrostation.INSTANCE.getDocument().AddElement(shape);
             }
                         
             return;
@@ -234,7 +234,7 @@ namespace plugin_3dm_microstation
         private static Point3d GetSymbolPathOrigin(MapObject mapObject)
         {
             // Throws when the map object has no geometry, since the centroid is then null.
-            return TransformPointToHost2(GetMapObjectCentroid(mapObject));
+            return TransformPointToHost(GetMapObjectCentroid(mapObject));
         }
 
         /// <summary>
@@ -295,14 +295,14 @@ namespace plugin_3dm_microstation
                     if (mapObject.spatialPoint.is3D)
                     {
                         List<Point3d> points = new List<Point3d>();
-                        Point3d pt = TransformPointToHost2(mapObject.spatialPoint);
+                        Point3d pt = TransformPointToHost(mapObject.spatialPoint);
                         points.Add(pt);
                         return points;
                     }
                     else
                     {
                         List<Point3d> points = new List<Point3d>();
-                        Point3d pt = TransformPointToHost2(mapObject.spatialPoint);
+                        Point3d pt = TransformPointToHost(mapObject.spatialPoint);
                         points.Add(pt);
                         return points;
                     }
@@ -318,7 +318,7 @@ namespace plugin_3dm_microstation
                     CoordinatePart part = mapObject.spatialLine.parts.get(pi);
                     for (int pj = 0; pj < part.points.size(); pj++)
                     {
-                        Point3d pt = TransformPointToHost2(part.points.get(pj));
+                        Point3d pt = TransformPointToHost(part.points.get(pj));
                         points.Add(pt);
                     }
                     parts.Add(points);
@@ -335,14 +335,14 @@ namespace plugin_3dm_microstation
                     CoordinatePart part = mapObject.spatialArea.parts.get(pi);
                     for (int pj = 0; pj < part.points.size(); pj++)
                     {
-                        Point3d pt = TransformPointToHost2(part.points.get(pj));
+                        Point3d pt = TransformPointToHost(part.points.get(pj));
                         points.Add(pt);
                     }
                     
                     // Close the polygon
                     if (part.points.get(0).x != part.points.get(part.points.size() - 1).x || part.points.get(0).y != part.points.get(part.points.size() - 1).y || part.points.get(0).z != part.points.get(part.points.size() - 1).z)
                     {
-                        Point3d pt = TransformPointToHost2(part.points.get(0));
+                        Point3d pt = TransformPointToHost(part.points.get(0));
                         points.Add(pt);
                     }
 

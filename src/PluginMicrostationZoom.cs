@@ -18,8 +18,8 @@ namespace plugin_3dm_microstation
 		}
 
 		string crs = MapObjects.VIEWER_CRS_CODE.ToString();
-		Point3d lowerLeft = MapObjects.TransformPointToHost2(new Coordinate(crs, bounds.getMinX(), bounds.getMinY(), 0.0, false));
-		Point3d upperRight = MapObjects.TransformPointToHost2(new Coordinate(crs, bounds.getMaxX(), bounds.getMaxY(), 0.0, false));
+		Point3d lowerLeft = MapObjects.TransformPointToHost(new Coordinate(crs, bounds.getMinX(), bounds.getMinY(), 0.0, false));
+		Point3d upperRight = MapObjects.TransformPointToHost(new Coordinate(crs, bounds.getMaxX(), bounds.getMaxY(), 0.0, false));
 
 		foreach (View view in Utilities.ComApp.ActiveDesignFile.Views)
 		{

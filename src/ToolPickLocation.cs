@@ -113,7 +113,7 @@ namespace plugin_3dm_microstation
 		  Utilities.ComApp.CommandState.StartDefaultCommand();
 
 		  // Transform point to viewer coordinates
-		  renvalio.mapping3d.sdk.viewer.Coordinate C = MapObjects.TransformPointToViewer2(Point);
+		  renvalio.mapping3d.sdk.viewer.Coordinate C = MapObjects.TransformPointToViewer(Point);
 
 		  Viewer3DM viewer = PluginMicrostation.INSTANCE.getViewer();
 		  if (pickPositionMode)

@@ -107,10 +107,10 @@ namespace plugin_3dm_microstation
 			double scale = MapObjects.GetDocumentScale();
 
 			// Transform viewer bbox to viewer coordinates
-			renvalio.mapping3d.sdk.viewer.Coordinate v1 = MapObjects.TransformPointToViewer2(new Bentley.Interop.MicroStationDGN.Point3d { X = minX, Y = minY, Z = 0.0 });
-			renvalio.mapping3d.sdk.viewer.Coordinate v2 = MapObjects.TransformPointToViewer2(new Bentley.Interop.MicroStationDGN.Point3d { X = maxX, Y = minY, Z = 0.0 });
-			renvalio.mapping3d.sdk.viewer.Coordinate v3 = MapObjects.TransformPointToViewer2(new Bentley.Interop.MicroStationDGN.Point3d { X = minX, Y = maxY, Z = 0.0 });
-			renvalio.mapping3d.sdk.viewer.Coordinate v4 = MapObjects.TransformPointToViewer2(new Bentley.Interop.MicroStationDGN.Point3d { X = maxX, Y = maxY, Z = 0.0 });
+			renvalio.mapping3d.sdk.viewer.Coordinate v1 = MapObjects.TransformPointToViewer(new Bentley.Interop.MicroStationDGN.Point3d { X = minX, Y = minY, Z = 0.0 });
+			renvalio.mapping3d.sdk.viewer.Coordinate v2 = MapObjects.TransformPointToViewer(new Bentley.Interop.MicroStationDGN.Point3d { X = maxX, Y = minY, Z = 0.0 });
+			renvalio.mapping3d.sdk.viewer.Coordinate v3 = MapObjects.TransformPointToViewer(new Bentley.Interop.MicroStationDGN.Point3d { X = minX, Y = maxY, Z = 0.0 });
+			renvalio.mapping3d.sdk.viewer.Coordinate v4 = MapObjects.TransformPointToViewer(new Bentley.Interop.MicroStationDGN.Point3d { X = maxX, Y = maxY, Z = 0.0 });
 
 			Bounds bbox = new Bounds("" + MapObjects.VIEWER_CRS_CODE);
 			bbox.addXY(v1.x, v1.y);

@@ -132,7 +132,7 @@ namespace plugin_3dm_microstation
                     Point3d[] lpts = el.ConstructVertexList(0.0);
                     for (int i = 0; i <= lpts.GetUpperBound(0); i++)
                     {
-                        lpart.points.add(MapObjects.TransformPointToViewer2((Point3d)lpts.GetValue(i)));
+                        lpart.points.add(MapObjects.TransformPointToViewer((Point3d)lpts.GetValue(i)));
                     }
 
                     // Create closed polygon if necessary
@@ -167,7 +167,7 @@ namespace plugin_3dm_microstation
                     Point3d[] lspts = el.AsLineElement().AsVertexList().GetVertices();
                     for (int i = 0; i <= lspts.GetUpperBound(0); i++)
                     {
-                        lspart.points.add(MapObjects.TransformPointToViewer2((Point3d)lspts.GetValue(i)));
+                        lspart.points.add(MapObjects.TransformPointToViewer((Point3d)lspts.GetValue(i)));
                     }
 
                     // Create closed polygon if necessary
@@ -209,7 +209,7 @@ namespace plugin_3dm_microstation
                     Point3d[] ppts = shp.AsVertexList().GetVertices();
                     for (int i = 0; i <= ppts.GetUpperBound(0); i++)
                     {
-                        ppart.points.add(MapObjects.TransformPointToViewer2((Point3d)ppts.GetValue(i)));
+                        ppart.points.add(MapObjects.TransformPointToViewer((Point3d)ppts.GetValue(i)));
                     }
                     // Close polygon
                     if (el.IsClosedElement())
@@ -248,7 +248,7 @@ namespace plugin_3dm_microstation
                     Point3d[] cppts = cshp.ConstructVertexList(0.0);
                     for (int i = 0; i <= cppts.GetUpperBound(0); i++)
                     {
-                        cppart.points.add(MapObjects.TransformPointToViewer2((Point3d)cppts.GetValue(i)));
+                        cppart.points.add(MapObjects.TransformPointToViewer((Point3d)cppts.GetValue(i)));
                     }
                     // Close polygon
                     if (el.IsClosedElement())
