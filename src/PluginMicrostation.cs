@@ -320,17 +320,17 @@ namespace plugin_3dm_microstation
 	  {
 		Message.WriteLine("PluginMicroStation: Got 'onZoomToExtent' signal (" + bounds + ")");
 
-		OnZoomToExtent2(bounds);
+		zoomToExtent(bounds);
 	  }
 
 	  private void OnPickPositionRequested(string message)
 	  {
 		Message.WriteLine("PluginMicroStation: Got 'onPickPositionRequested' signal");
 
-		OnPickPositionRequested2();
+		startPickPosition();
 	  }
 
-	  private void OnPickPositionRequested2()
+	  private void startPickPosition()
 	  {
 		ToolPickLocation.INSTANCE.RenvaLioPickLocationCommand(true);
 	  }

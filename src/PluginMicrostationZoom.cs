@@ -9,7 +9,7 @@ namespace plugin_3dm_microstation
 
 	public partial class PluginMicrostation
 	{
-	  private void OnZoomToExtent2(Bounds bounds)
+	  private void zoomToExtent(Bounds bounds)
 	  {
 		// MicroStation specific
 		if (Utilities.ComApp.HasActiveModelReference == false)

@@ -104,10 +104,10 @@ namespace plugin_3dm_microstation
 	  private static void OnPointGot(Bentley.Interop.MicroStationDGN.Point3d Point)
 	  {
 		// WARNING: Static methods can't access the non-static members!!!
-		INSTANCE.OnPointGot2(Point);
+		INSTANCE.sendPointToViewer(Point);
 	  }
 
-	  private void OnPointGot2(Bentley.Interop.MicroStationDGN.Point3d Point)
+	  private void sendPointToViewer(Bentley.Interop.MicroStationDGN.Point3d Point)
 	  {
 		  // Ends the pick, so each started command takes a single point.
 		  Utilities.ComApp.CommandState.StartDefaultCommand();
