@@ -29,7 +29,7 @@ namespace plugin_3dm_microstation
         internal static Coordinate TransformPointToViewer(Point3d src)
         {
             GeoPoint3D geoPoint = MapObjects.HOST_CRS.LatLongFromMasterUnits(ref src);
-            return new Coordinate(MapObjects.VIEWER_CRS_CODE.ToString(), (double)geoPoint.Longitude, (double)geoPoint.Latitude, (double)geoPoint.Elevation, src.Z != 0.0);
+            return new Coordinate(MapObjects.VIEWER_CRS_CODE.ToString(), geoPoint.Longitude, geoPoint.Latitude, geoPoint.Elevation, src.Z != 0.0);
         }
 
         /// <summary>
@@ -39,9 +39,9 @@ namespace plugin_3dm_microstation
         internal static Point3d TransformPointToHost(Coordinate src)
         {
             GeoPoint3D geoPoint = new GeoPoint3D();
-            geoPoint.Longitude = (double)src.x;
-            geoPoint.Latitude = (double)src.y;
-            geoPoint.Elevation = (double)src.z;
+            geoPoint.Longitude = src.x;
+            geoPoint.Latitude = src.y;
+            geoPoint.Elevation = src.z;
             return MapObjects.HOST_CRS.MasterUnitsFromLatLong(ref geoPoint);
         }
 
@@ -126,12 +126,8 @@ namespace plugin_3dm_microstation
             // zoom, whatever the drawing scale.
             ellipse.Vector0 = Utilities.ComApp.Point3dFromXYZ(pixelSize*4, 0.0, 0.0);
             ellipse.Vector90 = Utilities.ComApp.Point3dFromXYZ(0.0, pixelSize*4, 0.0);
-            Bentley.Interop.MicroStationDGN.Application app2 = Utilities.ComApp;
-            {
-                Ellipse3d elem = ellipse;
-                Bentley.Interop.MicroStationDGN.Element circle = app2.CreateEllipticalElement1(null, ref elem, Bentley.Interop.MicroStationDGN.MsdFillMode.msdFillModeFilled);
-                PluginMicrostation.INSTANCE.getDocument().AddElement(circle);
-            }
+            Bentley.Interop.MicroStationDGN.Element circle = Utilities.ComApp.CreateEllipticalElement1(null, ref ellipse, Bentley.Interop.MicroStationDGN.MsdFillMode.msdFillModeFilled);
+            PluginMicrostation.INSTANCE.getDocument().AddElement(circle);
         }
 
         internal static void InsertLine(CoordinatePath path, bool closed)
@@ -154,7 +150,7 @@ namespace plugin_3dm_microstation
                 Point3d[] vertices = points.ToArray();
                 // One line element is added per path part, so a multi-part path becomes several
                 // separate lines.
-                LineElement line = (LineElement)Utilities.ComApp.CreateLineElement1(null, ref vertices);
+                LineElement line = Utilities.ComApp.CreateLineElement1(null, ref vertices);
 
                 line.LineWeight = 3;
                 PluginMicrostation.INSTANCE.getDocument().AddElement(line);
@@ -177,12 +173,10 @@ namespace plugin_3dm_microstation
                 // Each part becomes its own filled shape. Unlike GetMapObjectGeometry for areas,
                 // the closing vertex is not added here, because the path is passed as a spatial
                 // line.
-                ShapeElement shape = (ShapeElement)Utilities.ComApp.CreateShapeElement1(null, ref vertices, Bentley.Interop.MicroStationDGN.MsdFillMode.msdFillModeFilled);
+                ShapeElement shape = Utilities.ComApp.CreateShapeElement1(null, ref vertices, Bentley.Interop.MicroStationDGN.MsdFillMode.msdFillModeFilled);
                 
                 PluginMicrostation.INSTANCE.getDocument().AddElement(shape);
             }
-                        
-            return;
         }
 
         #region get geometry & point symbols...
@@ -211,7 +205,7 @@ namespace plugin_3dm_microstation
             // Z is averaged over all points, including those that are not 3D, which count as zero.
             // The result is flagged 3D only if the Z sum is not zero. Returns null for a path
             // without points.
-            return new Coordinate(path.crs, x / (double)n, y / (double)n, z / (double)n, z != 0.0);
+            return new Coordinate(path.crs, x / n, y / n, z / n, z != 0.0);
         }
 
         internal static Coordinate GetMapObjectCentroid(MapObject mapObject)

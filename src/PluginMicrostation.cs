@@ -103,24 +103,24 @@ namespace plugin_3dm_microstation
 			  //
 
 			  // Application state
-			  getViewer().onAppStateChanged.SignalEvent += (OnAppStateChanged);
+			  getViewer().onAppStateChanged.SignalEvent += OnAppStateChanged;
 
 			  // 3D Mapping Footprint layer
-			  getViewer().onFootprintsChanged.SignalEvent += (OnFootprintsChanged);
+			  getViewer().onFootprintsChanged.SignalEvent += OnFootprintsChanged;
 
 			  // 3D Mapping Field-of-views layer
-			  getViewer().onFieldOfViewsChanged.SignalEvent += (OnFieldOfViewsChanged);
+			  getViewer().onFieldOfViewsChanged.SignalEvent += OnFieldOfViewsChanged;
 
 			  // 3D Mapping Measurements layer
-			  getViewer().onMeasureStateChanged.SignalEvent += (OnMeasureStateChanged);
+			  getViewer().onMeasureStateChanged.SignalEvent += OnMeasureStateChanged;
 
 			  // 3D Mapping globals layer
-			  getViewer().onGlobalsChanged.SignalEvent += (OnGlobalsChanged);
+			  getViewer().onGlobalsChanged.SignalEvent += OnGlobalsChanged;
 
 			  // Location navigation
-			  getViewer().onZoomToExtent.SignalEvent += (OnZoomToExtent);
-			  getViewer().onPickPositionRequested.SignalEvent += (OnPickPositionRequested);
-			  getViewer().onPickPositionCancelled.SignalEvent += (OnPickPositionCancelled);
+			  getViewer().onZoomToExtent.SignalEvent += OnZoomToExtent;
+			  getViewer().onPickPositionRequested.SignalEvent += OnPickPositionRequested;
+			  getViewer().onPickPositionCancelled.SignalEvent += OnPickPositionCancelled;
 
 			  Message.WriteLine("PluginMicroStation: Starting viewer");
 			  // The layers and updaters are created after the viewer starts. A signal that arrives

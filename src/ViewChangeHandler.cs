@@ -51,16 +51,16 @@ namespace plugin_3dm_microstation
                 // instance, which would fire each event twice.
                 RemoveHandlers();
                 oEventHandlers = new ViewChangeHandler();
-                Utilities.ComApp.AddModelActivateEventsHandler((IModelActivateEvents)oEventHandlers);
-                Utilities.ComApp.AddViewUpdateEventsHandler((IViewUpdateEvents)oEventHandlers);
+                Utilities.ComApp.AddModelActivateEventsHandler(oEventHandlers);
+                Utilities.ComApp.AddViewUpdateEventsHandler(oEventHandlers);
             }
         }
         public static void RemoveHandlers()
         {
             if (oEventHandlers != null)
             {
-                Utilities.ComApp.RemoveModelActivateEventsHandler((IModelActivateEvents)oEventHandlers);
-                Utilities.ComApp.RemoveViewUpdateEventsHandler((IViewUpdateEvents)oEventHandlers);
+                Utilities.ComApp.RemoveModelActivateEventsHandler(oEventHandlers);
+                Utilities.ComApp.RemoveViewUpdateEventsHandler(oEventHandlers);
             }
             // Cleared even when nothing was registered, so HandlersInstalled becomes false unless
             // an install is still pending.

@@ -132,7 +132,7 @@ namespace plugin_3dm_microstation
                     Point3d[] lpts = el.ConstructVertexList(0.0);
                     for (int i = 0; i <= lpts.GetUpperBound(0); i++)
                     {
-                        lpart.points.add(MapObjects.TransformPointToViewer((Point3d)lpts.GetValue(i)));
+                        lpart.points.add(MapObjects.TransformPointToViewer(lpts[i]));
                     }
 
                     // Create closed polygon if necessary
@@ -140,7 +140,7 @@ namespace plugin_3dm_microstation
                     {
                         // Only x and y are compared before appending a copy of the first point.
                         // Its 3D flag follows the same rule as the transform: z not zero.
-                        if (lpart.points.get(0).x != lpart.points.get(lpart.points.toArray().Length - 1).x || lpart.points.get(0).y != lpart.points.get(lpart.points.toArray().Length - 1).y)
+                        if (lpart.points.get(0).x != lpart.points.get(lpart.points.size() - 1).x || lpart.points.get(0).y != lpart.points.get(lpart.points.size() - 1).y)
                         {
                             lpart.points.add(new Coordinate(MapObjects.VIEWER_CRS_CODE.ToString(), lpart.points.get(0).x, lpart.points.get(0).y, lpart.points.get(0).z, lpart.points.get(0).z != 0.0));
                         }
@@ -167,13 +167,13 @@ namespace plugin_3dm_microstation
                     Point3d[] lspts = el.AsLineElement().AsVertexList().GetVertices();
                     for (int i = 0; i <= lspts.GetUpperBound(0); i++)
                     {
-                        lspart.points.add(MapObjects.TransformPointToViewer((Point3d)lspts.GetValue(i)));
+                        lspart.points.add(MapObjects.TransformPointToViewer(lspts[i]));
                     }
 
                     // Create closed polygon if necessary
                     if (el.IsClosedElement())
                     {
-                        if (lspart.points.get(0).x != lspart.points.get(lspart.points.toArray().Length - 1).x || lspart.points.get(0).y != lspart.points.get(lspart.points.toArray().Length - 1).y)
+                        if (lspart.points.get(0).x != lspart.points.get(lspart.points.size() - 1).x || lspart.points.get(0).y != lspart.points.get(lspart.points.size() - 1).y)
                         {
                             lspart.points.add(new Coordinate(MapObjects.VIEWER_CRS_CODE.ToString(), lspart.points.get(0).x, lspart.points.get(0).y, lspart.points.get(0).z, lspart.points.get(0).z != 0.0));
                         }
@@ -209,12 +209,12 @@ namespace plugin_3dm_microstation
                     Point3d[] ppts = shp.AsVertexList().GetVertices();
                     for (int i = 0; i <= ppts.GetUpperBound(0); i++)
                     {
-                        ppart.points.add(MapObjects.TransformPointToViewer((Point3d)ppts.GetValue(i)));
+                        ppart.points.add(MapObjects.TransformPointToViewer(ppts[i]));
                     }
                     // Close polygon
                     if (el.IsClosedElement())
                     {
-                        if (ppart.points.get(0).x != ppart.points.get(ppart.points.toArray().Length - 1).x || ppart.points.get(0).y != ppart.points.get(ppart.points.toArray().Length - 1).y)
+                        if (ppart.points.get(0).x != ppart.points.get(ppart.points.size() - 1).x || ppart.points.get(0).y != ppart.points.get(ppart.points.size() - 1).y)
                         {
                             ppart.points.add(new Coordinate(MapObjects.VIEWER_CRS_CODE.ToString(), ppart.points.get(0).x, ppart.points.get(0).y, ppart.points.get(0).z, ppart.points.get(0).z != 0.0));
                         }
@@ -248,12 +248,12 @@ namespace plugin_3dm_microstation
                     Point3d[] cppts = cshp.ConstructVertexList(0.0);
                     for (int i = 0; i <= cppts.GetUpperBound(0); i++)
                     {
-                        cppart.points.add(MapObjects.TransformPointToViewer((Point3d)cppts.GetValue(i)));
+                        cppart.points.add(MapObjects.TransformPointToViewer(cppts[i]));
                     }
                     // Close polygon
                     if (el.IsClosedElement())
                     {
-                        if (cppart.points.get(0).x != cppart.points.get(cppart.points.toArray().Length - 1).x || cppart.points.get(0).y != cppart.points.get(cppart.points.toArray().Length - 1).y)
+                        if (cppart.points.get(0).x != cppart.points.get(cppart.points.size() - 1).x || cppart.points.get(0).y != cppart.points.get(cppart.points.size() - 1).y)
                         {
                             cppart.points.add(new Coordinate(MapObjects.VIEWER_CRS_CODE.ToString(), cppart.points.get(0).x, cppart.points.get(0).y, cppart.points.get(0).z, cppart.points.get(0).z != 0.0));
                         }
