@@ -10,7 +10,7 @@ namespace plugin_3dm_microstation
 	  /// <summary>
 	  /// Shows or hides the layers. Nothing happens until the plugin instance exists.
 	  /// </summary>
-	  public static void RenvaLioFootprintsCommand(string uparsed)
+	  public static void RenvaLioFootprintsCommand(string unparsed)
 	  {
 		if (PluginMicrostation.INSTANCE != null)
 		{

@@ -10,7 +10,7 @@ namespace plugin_3dm_microstation
 	  /// Opens the help home page in the system's web browser. A browser that can't be started is
 	  /// logged.
 	  /// </summary>
-	  public static void RenvaLioHelpCommand(string uparsed)
+	  public static void RenvaLioHelpCommand(string unparsed)
 	  {
 		try
 		{

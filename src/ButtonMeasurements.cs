@@ -6,7 +6,7 @@ namespace plugin_3dm_microstation
 	  /// Adds the viewer's current measurement to the design file. Nothing happens until the plugin
 	  /// instance exists.
 	  /// </summary>
-	  public static void RenvaLioMeasurementsCommand(string uparsed)
+	  public static void RenvaLioMeasurementsCommand(string unparsed)
 	  {
 		if (PluginMicrostation.INSTANCE != null)
 		{

@@ -6,7 +6,7 @@ namespace plugin_3dm_microstation
 	  /// Sends the selected elements to the viewer as overlays. Nothing happens until the plugin
 	  /// instance exists.
 	  /// </summary>
-	  public static void RenvaLioOverlaysCommand(string uparsed)
+	  public static void RenvaLioOverlaysCommand(string unparsed)
 	  {
 		if (PluginMicrostation.INSTANCE != null)
 		{

@@ -10,7 +10,7 @@ namespace plugin_3dm_microstation
 	  /// The power button: opens the viewer, or restarts it once the plugin exists. The string
 	  /// argument is not used.
 	  /// </summary>
-	  public static void RenvaLioPluginCommand(string uparsed)
+	  public static void RenvaLioPluginCommand(string unparsed)
 	  {
 		if (PluginMicrostation.INSTANCE != null)
 		{

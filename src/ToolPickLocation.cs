@@ -78,7 +78,7 @@ namespace plugin_3dm_microstation
 	  /// <summary>
 	  /// The string argument is not used. Nothing happens until the plugin instance exists.
 	  /// </summary>
-	  public static void RenvaLioPickLocationCommand(string uparsed)
+	  public static void RenvaLioPickLocationCommand(string unparsed)
 	  {
 		// WARNING: Static methods can't access the non-static members!!!
 		if (PluginMicrostation.INSTANCE != null)
