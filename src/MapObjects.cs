@@ -284,22 +284,11 @@ namespace plugin_3dm_microstation
                 }
                 else
                 {
-                    // Both branches are identical; a 2D point keeps its z value through the
-                    // transform.
-                    if (mapObject.spatialPoint.is3D)
-                    {
-                        List<Point3d> points = new List<Point3d>();
-                        Point3d pt = TransformPointToHost(mapObject.spatialPoint);
-                        points.Add(pt);
-                        return points;
-                    }
-                    else
-                    {
-                        List<Point3d> points = new List<Point3d>();
-                        Point3d pt = TransformPointToHost(mapObject.spatialPoint);
-                        points.Add(pt);
-                        return points;
-                    }
+                    // A 2D point keeps its z value through the transform.
+                    List<Point3d> points = new List<Point3d>();
+                    Point3d pt = TransformPointToHost(mapObject.spatialPoint);
+                    points.Add(pt);
+                    return points;
                 }
             }
             else if (mapObject.spatialLine != null)
