@@ -124,10 +124,10 @@ namespace plugin_3dm_microstation.CUI
         /// Call this only after BuildToolbar, since the tsi fields are null until then; it switches
         /// the power icon to on and enables the feature buttons.
         /// </summary>
-        internal static void SetToolbarActive(bool footprintsActived)
+        internal static void SetToolbarActive(bool footprintsActive)
         {
             tsi0.ImageKey = "SDK-Plugin-Toolbar-0-Power-On-16";
-            if (footprintsActived) 
+            if (footprintsActive) 
                 tsi1.ImageKey = "SDK-Plugin-Toolbar-1-Footprints-Enabled-16"; 
             else
                 tsi1.ImageKey = "SDK-Plugin-Toolbar-1-Footprints-Disabled-16";
