@@ -140,7 +140,7 @@ namespace tests
 			WaitFor(() => OnLevel(FOOTPRINTS).Length == 11 && OnLevel(FOOTPRINTS).All(e => Inside(e, view)));
 
 			// The view moves back, and east again while the viewer is still answering: the later view wins
-			string fifo = Path.Combine(host.AppData, "footprints.fifo"), footprints = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(Viewer3DM).Assembly.Location), "footprints.txt"));
+			string fifo = Path.Combine(host.AppData, "footprints.fifo"), footprints = Path.Combine(Path.GetDirectoryName(typeof(Viewer3DM).Assembly.Location), "footprints.txt");
 			System.Diagnostics.Process.Start("mkfifo", fifo).WaitForExit();
 			Func<int> asked = () => host.LogText().Split(new[] { "Requesting streaming footprints" }, StringSplitOptions.None).Length;
 			int before = asked();
@@ -151,7 +151,8 @@ namespace tests
 			view.Origin = new Point3d { X = 10.01, Y = 49.995 };
 			view.Redraw();
 			Environment.SetEnvironmentVariable("VIEWER_FOOTPRINTS", null);
-			File.WriteAllText(fifo, footprints);
+			// Written by another process, as Mono refuses a writer in the process that reads the file
+			System.Diagnostics.Process.Start("timeout", "10 cp \"" + footprints + "\" \"" + fifo + "\"").WaitForExit();
 			WaitFor(() => OnLevel(FOOTPRINTS).Length == 11 && OnLevel(FOOTPRINTS).All(e => Inside(e, view)));
 		}
 
