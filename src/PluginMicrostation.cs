@@ -223,21 +223,14 @@ namespace plugin_3dm_microstation
 		{
 		  return null;
 		}
-		// The length is taken before the file is read. The bytes are UTF-8, as written below.
+		// An empty file gives no state. The bytes are UTF-8, as written below.
 		long fileSize = (new System.IO.FileInfo(appStateFile)).Length;
 		if (fileSize == 0)
 		{
 		  return null;
 		}
 
-		byte[] appStateBytes = new byte[fileSize];
-		System.IO.FileStream appStateStream = new System.IO.FileStream(appStateFile, System.IO.FileMode.Open);
-		for (int i = 0; i < fileSize; i++)
-		{
-		  appStateBytes[i] = (byte)appStateStream.ReadByte();
-		}
-		appStateStream.Close();
-		string appStateString = System.Text.Encoding.UTF8.GetString(appStateBytes);
+		string appStateString = System.Text.Encoding.UTF8.GetString(System.IO.File.ReadAllBytes(appStateFile));
 
 		if (appStateString != null)
 		{
@@ -263,15 +256,8 @@ namespace plugin_3dm_microstation
 		string appStateFile = System.IO.Path.Combine(folder, "microstation_3dmc_app_state.ini");
 
 		Message.WriteLine("PluginMicroStation: Writing app state (size " + appState.Length + ") to '" + appStateFile + "'");
-		// FileMode.Create truncates any existing file. The state is written as UTF-8, which the
-		// read above decodes.
-		byte[] appStateBytes = System.Text.Encoding.UTF8.GetBytes(appState);
-		System.IO.FileStream appFileStream = new System.IO.FileStream(appStateFile, System.IO.FileMode.Create);
-		for (int i = 0; i < appStateBytes.Length; i++)
-		{
-		  appFileStream.WriteByte(appStateBytes[i]);
-		}
-		appFileStream.Close();
+		// Any existing file is replaced. The state is written as UTF-8, which the read above decodes.
+		System.IO.File.WriteAllBytes(appStateFile, System.Text.Encoding.UTF8.GetBytes(appState));
 	  }
 
 	  //
